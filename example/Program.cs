@@ -25,9 +25,10 @@ namespace Example
 		/// <summary>
 		/// Sets the process up, loads the studio scene (or, a frame after the plug-ins, the maker's), loads the
 		/// stand-in plug-ins and FixStudioToolbar through the stand-in loader, and runs frames until the
-		/// plug-in's Start and its first layout pass are done. Returns each Image's sprite before the plug-ins.
+		/// plug-in's Start and its first layout pass are done; loaded is called between. Returns each Image's
+		/// sprite before the plug-ins.
 		/// </summary>
-		public static Dictionary<Image, Sprite> Start(int height, int buttons = 0, bool maker = false, string kkapiVersion = null)
+		public static Dictionary<Image, Sprite> Start(int height, int buttons = 0, bool maker = false, string kkapiVersion = null, Action loaded = null)
 		{
 			Application.productName = maker ? "HoneySelect2" : "StudioNEOV2";
 			Screen.height = height;
@@ -35,7 +36,10 @@ namespace Example
 				Manager.Scene.LoadStudio();
 			var before = Resources.FindObjectsOfTypeAll<Image>().ToDictionary(image => image, image => image.sprite);
 			StandIns.ButtonsPlugin.Count = buttons;
+			if (!maker)
+				new GameObject("VNGE").AddComponent<Unity.Python.Modules.Behaviors.GuiBehavior>();
 			Load(kkapiVersion);
+			loaded?.Invoke();
 			Engine.RunFrame();
 			if (maker)
 				Manager.Scene.LoadMaker(buttons);

@@ -1113,10 +1113,10 @@ namespace FixStudioToolbar
 				// doubled.
 				if (button && NullCheck.IsNullOrEmpty(button.onClick.m_Calls.m_RuntimeCalls))
 				{
-					var path = contentPath + "/" + horizontalRule.name;
 					button.onClick.AddListener(() =>
 					{
-						var content = GameObject.Find(path);
+						// GameObject.Find finds no inactive object, so a hidden group is held directly.
+						var content = horizontalRule.gameObject;
 						if (!content) return;
 						var flag = !content.activeSelf;
 						content.SetActive(flag);

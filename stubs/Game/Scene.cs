@@ -43,8 +43,6 @@ namespace Manager
 			var help = new Texture2D(1280, 720, TextureFormat.ARGB32, false) { name = "sp_sn_50_00_00" };
 			Sprites[help.name] = Sprite.Create(help, new Rect(0f, 0f, 1280f, 720f), new Vector2(0.5f, 0.5f));
 			Sprites[help.name].name = help.name;
-			var listTexture = new Texture2D(16, 16, TextureFormat.ARGB32, false) { name = "list_bg" };
-			Sprites["list_bg"] = Sprite.Create(listTexture, new Rect(0f, 0f, 16f, 16f), new Vector2(0.5f, 0.5f));
 
 			var root = new GameObject("StudioScene", typeof(RectTransform));
 			var studioScene = root.AddComponent<StudioScene>();
@@ -82,7 +80,11 @@ namespace Manager
 
 			// The lists' scroll views, on no atlas.
 			foreach (var list in new[] { "00_Female", "01_Male", "05_Costume" })
-				AddImage(Child(main, "01_Add/" + list + "/Scroll View"), "list_bg");
+			{
+				var texture = new Texture2D(16, 16, TextureFormat.ARGB32, false) { name = "list_bg " + list };
+				Sprites[texture.name] = Sprite.Create(texture, new Rect(0f, 0f, 16f, 16f), new Vector2(0.5f, 0.5f));
+				AddImage(Child(main, "01_Add/" + list + "/Scroll View"), texture.name);
+			}
 			// The state panel, where KKAPI adds its rows after Etc.
 			foreach (var row in new[] { "Image State", "State", "Image Etc", "Etc", "Image Liquid", "Liquid" })
 				AddImage(Child(main, "02_Manipulate/00_Chara/01_State/Viewport/Content/" + row), "sp_sn_09_00_03");

@@ -55,12 +55,12 @@ namespace StandIns
 namespace Unity.Python.Modules.Behaviors
 {
 	/// <summary>
-	/// VNGE's behaviour: its option button (one of its listed icons; a later one replaces it) and, while shown,
-	/// the SSS Builder window, drawn each frame from OnGUI.
+	/// VNGE's behaviour: its option button (one of its listed icons; a later one replaces it) and, while shown
+	/// (not at first), the SSS Builder window, drawn each frame from OnGUI.
 	/// </summary>
 	public class GuiBehavior : MonoBehaviour
 	{
-		public bool shown = true;
+		public bool shown;
 		public Rect windowRect = new Rect(10f, 300f, 320f, 400f);
 		public int draws;
 
