@@ -1049,7 +1049,7 @@ namespace FixStudioToolbar
 			var image = gameObject.GetComponent<UnityEngine.UI.Image>();
 			if (image == null) return;
 			var sprite = image.sprite;
-			if (sprite.texture == fkik) return;
+			if (sprite == fkik) return;
 			fkik.name = sprite.name;
 			image.type = UnityEngine.UI.Image.Type.Sliced;
 			image.sprite = fkik;

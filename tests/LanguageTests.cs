@@ -20,14 +20,24 @@ namespace Tests
 		[DllImport("libwebp")]
 		private static extern void WebPFree(IntPtr pointer);
 
-		private static readonly string folder = Path.Combine(Path.GetDirectoryName(typeof(FixStudioToolbarPlugin).Assembly.Location), "FixStudioToolbar.Resources", "en");
+		internal static readonly string folder = Path.Combine(Path.GetDirectoryName(typeof(FixStudioToolbarPlugin).Assembly.Location), "FixStudioToolbar.Resources", "en");
 
-		/// <summary>The ini in a config folder of its own, then the start at 720.</summary>
-		private static void Start(string language)
+		/// <summary>The ini in a config folder of its own, then the start.</summary>
+		internal static void Start(string language, int height)
 		{
 			Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "config" + Guid.NewGuid())).FullName;
 			File.WriteAllText(Path.Combine(Paths.ConfigPath, "AutoTranslatorConfig.ini"), $"[Service]\nLanguage=de\n[General]\nLanguage={language}\n");
-			Program.Start(720);
+			Program.Start(height);
+		}
+		/// <summary>A one-colour image at this path of the en folder.</summary>
+		internal static void WriteWebP(string path, int width, int height, byte[] rgba)
+		{
+			var size = WebPEncodeLosslessRGBA(Enumerable.Repeat(rgba, width * height).SelectMany(pixel => pixel).ToArray(), width, height, width * 4, out var output);
+			var webp = new byte[(int)size];
+			Marshal.Copy(output, webp, 0, webp.Length);
+			WebPFree(output);
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, path)));
+			File.WriteAllBytes(Path.Combine(folder, path), webp);
 		}
 		internal static Color32[] Pixels(Texture texture)
 		{
@@ -44,19 +54,11 @@ namespace Tests
 		private static void FolderBody()
 		{
 			// Each atlas of the folder is filled with one colour, where the embedded ones are blank.
-			Directory.CreateDirectory(Path.Combine(folder, "Texture", "x1"));
 			try
 			{
 				foreach (var atlas in Scene.AtlasNames.Select((name, i) => (name, width: new[] { 512, 2048, 512, 64, 32, 64 }[i], height: new[] { 512, 2048, 512, 32, 32, 32 }[i])))
-				{
-					var rgba = Enumerable.Repeat(new byte[] { 10, 20, 30, 255 }, atlas.width * atlas.height).SelectMany(pixel => pixel).ToArray();
-					var size = WebPEncodeLosslessRGBA(rgba, atlas.width, atlas.height, atlas.width * 4, out var output);
-					var webp = new byte[(int)size];
-					Marshal.Copy(output, webp, 0, webp.Length);
-					WebPFree(output);
-					File.WriteAllBytes(Path.Combine(folder, "Texture", "x1", atlas.name + ".webp"), webp);
-				}
-				Start("en");
+					WriteWebP(Path.Combine("Texture", "x1", atlas.name + ".webp"), atlas.width, atlas.height, new byte[] { 10, 20, 30, 255 });
+				Start("en", 720);
 			}
 			finally
 			{
@@ -79,7 +81,7 @@ namespace Tests
 			Directory.CreateDirectory(folder.Replace("en", "jp"));
 			try
 			{
-				Start("jp");
+				Start("jp", 720);
 			}
 			finally
 			{
@@ -90,7 +92,7 @@ namespace Tests
 		}
 		private static void NoFolderBody()
 		{
-			Start("fr");
+			Start("fr", 720);
 			Assert.Equal("ja", FixStudioToolbarPlugin.Language);
 			Assert.Equal(Scene.Atlases[0], StudioTextureTests.Image("Canvas System Menu/01_Button/Button Object").sprite.texture);
 		}
