@@ -25,8 +25,8 @@ namespace Example
 		/// <summary>
 		/// Sets the process up, loads the studio scene (or, a frame after the plug-ins, the maker's), loads the
 		/// stand-in plug-ins and FixStudioToolbar through the stand-in loader, and runs frames until the
-		/// plug-in's Start and its first layout pass are done; loaded is called between. Returns each Image's
-		/// sprite before the plug-ins.
+		/// plug-in's Start and its first layout pass are done (loaded is called between), then calls the panel
+		/// plug-ins' InitUI. Returns each Image's sprite before the plug-ins.
 		/// </summary>
 		public static Dictionary<Image, Sprite> Start(int height, int buttons = 0, bool maker = false, string kkapiVersion = null, Action loaded = null)
 		{
@@ -44,6 +44,13 @@ namespace Example
 			if (maker)
 				Manager.Scene.LoadMaker(buttons);
 			Engine.RunFrames(3);
+			if (!maker)
+			{
+				// As those plug-ins do once the studio has started.
+				EyeLookAdjuster.EyeLookAdjusterUI.InitUI();
+				AdvIKPlugin.AdvIKPlugin.AdvIKGUI.InitUI();
+				KK_Plugins.FKIK.UI.InitUI();
+			}
 			return before;
 		}
 		private static void Load(string kkapiVersion)
@@ -58,6 +65,9 @@ namespace Example
 			Console.WriteLine($"Language: {FixStudioToolbarPlugin.Language}");
 			Console.WriteLine($"NumberOfOptionCols: {FixStudioToolbarPlugin.NumberOfOptionCols}, NumberOfOptionRows: {FixStudioToolbarPlugin.NumberOfOptionRows}, OptionRect: {FixStudioToolbarPlugin.OptionRect}");
 			Console.WriteLine($"Studio sprites now from loaded textures: {before.Count(pair => pair.Key && pair.Key.sprite != pair.Value)} of {before.Count}");
+			var kinematic = GameObject.Find("StudioScene/Canvas Main Menu/02_Manipulate/00_Chara/02_Kinematic");
+			if (kinematic)
+				Console.WriteLine("Sliced kinematic panels: " + string.Join(", ", kinematic.GetComponentsInChildren<Image>().Where(image => image.type == Image.Type.Sliced).Select(image => image.name)));
 			if (maker)
 			{
 				var drawWindow = GameObject.Find("CharaCustom/CustomControl/Canvas_AIAPI_Sidebar/DrawWindow");

@@ -28,7 +28,6 @@ namespace Tests
 		private static void KinematicBody()
 		{
 			Program.Start(1080);
-			InitUI();
 			var opts = GameObject.Find(kinematic.TrimEnd('/')).transform.Cast<Transform>().Last(child => child.name == "AdvIK");
 			var label = opts.Find("Shoulder Opts");
 			var (y, height) = (label.position.y, ((RectTransform)opts).sizeDelta.y);
@@ -49,7 +48,6 @@ namespace Tests
 		private static void EyeLookBody()
 		{
 			Program.Start(720);
-			InitUI();
 			var image = GameObject.Find(kinematic + "02_LookAt/Gaze Detail Details Panel").GetComponent<Image>();
 			Assert.Equal(("gaze_panel", 192, 29, new Vector4(2f, 2f, 2f, 26f), 80f, Image.Type.Sliced), (image.sprite.name, image.sprite.texture.width, image.sprite.texture.height, image.sprite.border, image.sprite.pixelsPerUnit, image.type));
 			// Rows 0-1 and 85-111 of the 152 × 112 block at (142, 1183); in each, pixel 2 is stretched 19 wide and pixel 149 23 wide.
