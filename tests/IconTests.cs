@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection("Language folder")]
 	public class IconTests
 	{
 		private static Button[] Bar(string bar) => GameObject.Find(bar).GetComponentsInChildren<Button>();

@@ -13,6 +13,8 @@ using Scene = Manager.Scene;
 
 namespace Tests
 {
+	/// <summary>Tests that write the language folder beside the plug-in take turns.</summary>
+	[Collection("Language folder")]
 	public class LanguageTests
 	{
 		[DllImport("libwebp")]

@@ -56,6 +56,8 @@ namespace Tests
 			Assert.Equal(expected, LanguageTests.Pixels(image.sprite.texture));
 		}
 
+		private static Sprite BlankCamera(Component moarCamz) => ((GameObject)moarCamz.GetType().GetField("blankCameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(moarCamz)).GetComponent<Image>().sprite;
+		private static Texture2D IconBG() => (Texture2D)typeof(FashionLine.FashionLinePlugin).GetField("iconBG", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		private static Sprite Field(Type type, string name, object instance = null) => (Sprite)type.GetField(name, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance);
 
 		[Fact]
@@ -63,13 +65,14 @@ namespace Tests
 		{
 			Isolated.Run(Scale4Body);
 			Isolated.Run(Scale2Body);
+			Isolated.Run(Scale1Body);
 		}
 		private static void Scale4Body()
 		{
 			Program.Start(2160);
 			var moarCamz = Chainloader.PluginInfos["orange.spork.moarcamzplugin"].Instance;
 			Button Button(string name) => (Button)moarCamz.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(moarCamz);
-			var blank = ((GameObject)moarCamz.GetType().GetField("blankCameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(moarCamz)).GetComponent<Image>().sprite;
+			var blank = BlankCamera(moarCamz);
 			Assert.Equal(("blank_cam", "blank_cam", 128, 400f), (blank.name, blank.texture.name, blank.texture.width, blank.pixelsPerUnit));
 			Assert.Same(Button("ToggleCenterButton").image.sprite, Button("LockOnButton").image.sprite);
 			Assert.Equal(new[] { "TargetSmall", "eye_small", "PosLock" }, new[] { "ToggleCenterButton", "ToggleUIButton", "PositionLockButton" }.Select(name => Button(name).image.sprite.name));
@@ -77,13 +80,21 @@ namespace Tests
 			// Canvas scale 3 over 1.5 gives the XR sprites x2.
 			var xr = typeof(XRCap.XRCapPlugin);
 			Assert.Equal((64, 64, 32), (Field(xr, "captureIcon").texture.width, Field(xr.GetNestedType("Icons2"), "recordIcon").texture.width, Field(xr, "otherIcon").texture.width));
-			var iconBG = (Texture2D)typeof(FashionLine.FashionLinePlugin).GetField("iconBG", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			var iconBG = IconBG();
 			Assert.Equal(("iconBG", 64), (iconBG.name, iconBG.width));
 		}
 		private static void Scale2Body()
 		{
 			Program.Start(1080);
 			Assert.Equal(32, Field(typeof(XRCap.XRCapPlugin), "captureIcon").texture.width);
+		}
+		private static void Scale1Body()
+		{
+			Program.Start(720);
+			var moarCamz = Chainloader.PluginInfos["orange.spork.moarcamzplugin"].Instance;
+			var blank = BlankCamera(moarCamz);
+			var iconBG = IconBG();
+			Assert.Equal((32, 100f, 32), (blank.texture.width, blank.pixelsPerUnit, iconBG.width));
 		}
 	}
 }

@@ -121,7 +121,6 @@ namespace UnityEngine
 			foreach (var type in components.Where(t => t != typeof(RectTransform)))
 				AddComponent(type);
 		}
-		public GameObject() : this("New Game Object") { }
 
 		public Transform transform => (Transform)components[0];
 		public bool activeSelf => m_Active;
@@ -282,9 +281,8 @@ namespace UnityEngine
 		}
 	}
 
-	public class YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class Coroutine : YieldInstruction
+	public sealed class WaitForEndOfFrame { }
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;

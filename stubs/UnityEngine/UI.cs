@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 
 	public class Graphic : Behaviour
 	{
-		public Color color = Color.white;
+		public Color color;
 	}
 	public class Image : Graphic
 	{
