@@ -561,7 +561,8 @@ namespace FixStudioToolbar
 			var sprite = CreateSprite(image.sprite, textures, spriteTable);
 			if (sprite != null)
 				image.sprite = sprite;
-			var overrideSprite = CreateSprite(image.overrideSprite, textures, spriteTable);
+			// Without an override, overrideSprite gives the sprite just set, which is not cut again.
+			var overrideSprite = image.overrideSprite != sprite ? CreateSprite(image.overrideSprite, textures, spriteTable) : null;
 			if (overrideSprite != null)
 				image.overrideSprite = overrideSprite;
 			return sprite != null || overrideSprite != null;

@@ -39,6 +39,9 @@ namespace Tests
 			// Sprites of the single-sprite atlases use the loaded texture itself, which stays alive.
 			var camera = Image("Canvas System Menu/01_Button/Button Camera").sprite;
 			Assert.True(camera.texture && camera.texture.width == 64 && camera.texture != Scene.Atlases[4]);
+			Assert.Same(camera, Image("Canvas System Menu/01_Button/Button Camera").overrideSprite);
+			var liquid = Image("Canvas Main Menu/02_Manipulate/00_Chara/01_State/Viewport/Content/Image Liquid");
+			Assert.Equal(("sp_sn_09_00_03", "sp_sn_18_00_00", 200f), (liquid.sprite.texture.name, liquid.overrideSprite.texture.name, liquid.overrideSprite.pixelsPerUnit));
 			// One sprite shared by two images is cut once.
 			Assert.Same(Image("Canvas Main Menu/00_Command/Button Menu 0").sprite, Image("Canvas Main Menu/00_Command/Button Menu 1").sprite);
 			Assert.All(before.Keys.Where(image => image.sprite.texture != camera.texture), image => Assert.Equal(image.sprite.name, image.sprite.texture.name));

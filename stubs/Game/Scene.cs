@@ -89,6 +89,7 @@ namespace Manager
 			foreach (var row in new[] { "Image State", "State", "Image Etc", "Etc", "Image Liquid", "Liquid" })
 				AddImage(Child(main, "02_Manipulate/00_Chara/01_State/Viewport/Content/" + row), "sp_sn_09_00_03");
 			AddButton(main, "02_Manipulate/00_Chara/01_State/Viewport/Content/Image Etc/Button", "sp_sn_09_00_03");
+			main.Find("02_Manipulate/00_Chara/01_State/Viewport/Content/Image Liquid").GetComponent<Image>().overrideSprite = Get("sp_sn_18_00_00")[0];
 			// The kinematic panels.
 			AddImage(Child(main, "02_Manipulate/00_Chara/02_Kinematic/00_FK"), "sp_sn_14_00_00");
 			foreach (var name in new[] { "Text Function", "Text Draw", "Text All", "Text Body", "Text Right Hand", "Text Left Hand", "Text Right Leg", "Text Left Leg", "Text Size" })

@@ -14,7 +14,9 @@ namespace UnityEngine.UI
 	{
 		public enum Type { Simple, Sliced, Tiled, Filled }
 		public Sprite sprite;
-		public Sprite overrideSprite;
+		private Sprite m_OverrideSprite;
+		/// <summary>As in Unity, the sprite shown: the override where one is set, else sprite.</summary>
+		public Sprite overrideSprite { get => m_OverrideSprite ? m_OverrideSprite : sprite; set => m_OverrideSprite = value; }
 		public Type type;
 	}
 	public class Text : Graphic
