@@ -197,7 +197,7 @@ namespace UnityEngine
 		public Vector3 localPosition;
 		public Vector3 localScale = new Vector3(1f, 1f, 1f);
 
-		public Transform parent { get => m_Parent; set => SetParent(value, true); }
+		public Transform parent => m_Parent;
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
 			var position = this.position;
