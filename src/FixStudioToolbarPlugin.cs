@@ -1122,8 +1122,10 @@ namespace FixStudioToolbar
 						var flag = !content.activeSelf;
 						content.SetActive(flag);
 						var image = button.GetComponent<UnityEngine.UI.Image>();
-						if (!image) return;
-						image.sprite = flag ? sp_sn_09_00_03 : sp_sn_09_00_05;
+						// Where Start built no arrow sprites, the header keeps the one it has.
+						var sprite = flag ? sp_sn_09_00_03 : sp_sn_09_00_05;
+						if (!image || !sprite) return;
+						image.sprite = sprite;
 					});
 				}
 			}

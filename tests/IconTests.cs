@@ -50,9 +50,10 @@ namespace Tests
 		public void OptionBarButtons_GetTheirOverlayOnTheBaseOrAloneWhenTransparent() => Isolated.Run(OptionBody);
 		private static void OptionBody()
 		{
-			// The base is red in the language folder; the overlays are blank.
+			// The base is red in the language folder; the overlays are blank but Listed's, half-transparent blue.
 			var icons = new[] { "Button Object", "Button HSPE", "PoseLoaderToggle", "Button Listed", "Button Transparent" };
 			LanguageTests.WriteWebP(Path.Combine("plugins", "IconBase32.webp"), 32, 32, new byte[] { 200, 0, 0, 255 });
+			LanguageTests.WriteWebP(Path.Combine("plugins", "option", "x2", "B9D539DF.webp"), 64, 64, new byte[] { 0, 0, 255, 128 });
 			try
 			{
 				LanguageTests.Start("en", 1080);
@@ -65,7 +66,8 @@ namespace Tests
 			var sprites = icons.Select(name => name == "Button Object" ? moveButton.image.sprite : Icon(Bars.Option, name)).ToArray();
 			Assert.All(sprites, sprite => Assert.Equal((64, 200f), (sprite.texture.width, sprite.pixelsPerUnit)));
 			Assert.Equal(new[] { "move", "hspe", "pose", "listed", "transparent" }, sprites.Select(sprite => sprite.name));
-			Assert.All(sprites.Take(4), sprite => Assert.All(LanguageTests.Pixels(sprite.texture), pixel => Assert.Equal(new Color32(200, 0, 0, 255), pixel)));
+			Assert.All(LanguageTests.Pixels(sprites[3].texture), pixel => Assert.Equal(new Color32(101, 0, 128, 255), pixel));
+			Assert.All(sprites.Take(3), sprite => Assert.All(LanguageTests.Pixels(sprite.texture), pixel => Assert.Equal(new Color32(200, 0, 0, 255), pixel)));
 			Assert.All(LanguageTests.Pixels(sprites[4].texture), pixel => Assert.Equal(default(Color32), pixel));
 			Assert.Equal(32, Icon(Bars.Option, "Button Unlisted").texture.width);
 		}

@@ -29,9 +29,9 @@ namespace Tests
 			}
 		}
 
-		public static void Run(Action body, string productName = "StudioNEOV2")
+		public static void Run(Action body, string productName = "StudioNEOV2", string location = null)
 		{
-			var startInfo = new ProcessStartInfo("mono", $"\"{typeof(Isolated).Assembly.Location}\" {body.Method.DeclaringType.FullName} {body.Method.Name} {productName}")
+			var startInfo = new ProcessStartInfo("mono", $"\"{location ?? typeof(Isolated).Assembly.Location}\" {body.Method.DeclaringType.FullName} {body.Method.Name} {productName}")
 			{
 				RedirectStandardOutput = true,
 				RedirectStandardError = true,

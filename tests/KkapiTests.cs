@@ -47,19 +47,34 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ScreenEffectHeaders_OfKkapiGroupsShowAndHideThem() => Isolated.Run(ScreenEffectBody);
+		public void ScreenEffectHeaders_OfKkapiGroupsShowAndHideThem_KeepingTheirSpriteAt1()
+		{
+			Isolated.Run(ScreenEffectBody);
+			Isolated.Run(ScreenEffect720Body);
+		}
+		private const string screenEffect = "04_System/01_Screen Effect/Screen Effect/Viewport/Content/";
+		private static void ScreenEffect720Body()
+		{
+			Program.Start(720);
+			var fog = Header(screenEffect + "Image Fog/Button");
+			var sprite = fog.image.sprite;
+			fog.onClick.Invoke();
+			Assert.Equal((false, sprite), (Active(screenEffect + "Fog"), fog.image.sprite));
+			fog.onClick.Invoke();
+			Assert.Equal((true, sprite), (Active(screenEffect + "Fog"), fog.image.sprite));
+			Assert.True(sprite);
+		}
 		private static void ScreenEffectBody()
 		{
 			Program.Start(1080);
-			const string content = "04_System/01_Screen Effect/Screen Effect/Viewport/Content/";
-			var fog = Header(content + "Image Fog/Button");
+			var fog = Header(screenEffect + "Image Fog/Button");
 			fog.onClick.Invoke();
-			Assert.Equal((false, "sp_sn_09_00_05"), (Active(content + "Fog"), fog.image.sprite.name));
+			Assert.Equal((false, "sp_sn_09_00_05"), (Active(screenEffect + "Fog"), fog.image.sprite.name));
 			fog.onClick.Invoke();
-			Assert.Equal((true, "sp_sn_09_00_03"), (Active(content + "Fog"), fog.image.sprite.name));
+			Assert.Equal((true, "sp_sn_09_00_03"), (Active(screenEffect + "Fog"), fog.image.sprite.name));
 			// Sun's header keeps the game's own listener alone; Grain holds no KKAPI control.
-			Assert.Single(Header(content + "Image Sun/Button").onClick.m_Calls.m_RuntimeCalls);
-			Assert.Empty(Header(content + "Image Grain/Button").onClick.m_Calls.m_RuntimeCalls);
+			Assert.Single(Header(screenEffect + "Image Sun/Button").onClick.m_Calls.m_RuntimeCalls);
+			Assert.Empty(Header(screenEffect + "Image Grain/Button").onClick.m_Calls.m_RuntimeCalls);
 		}
 
 		[Fact]

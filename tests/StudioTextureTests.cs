@@ -1,6 +1,8 @@
 using BepInEx.Bootstrap;
 using Example;
 using FixStudioToolbar;
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,6 +22,31 @@ namespace Tests
 			Assert.Empty(Chainloader.DependencyErrors);
 			Assert.Equal(11, FixStudioToolbarPlugin.DefaultOptionButtons.Length);
 			Assert.Equal(51f, FixStudioToolbarPlugin.OptionSpan);
+		}
+		[Fact]
+		public void Start_WithoutLibwebp_LeavesThePluginUnregisteredWithADependencyError()
+		{
+			// A copy of bin/ whose game assembly maps libwebp to a library that does not exist.
+			var copy = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bin" + Guid.NewGuid())).FullName;
+			try
+			{
+				foreach (var file in Directory.GetFiles(Path.GetDirectoryName(typeof(Isolated).Assembly.Location)))
+					File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+				File.WriteAllText(Path.Combine(copy, "Assembly-CSharp.dll.config"), "<configuration><dllmap dll=\"libwebp\" target=\"libwebp-missing.so\" /></configuration>");
+				Isolated.Run(NoWebPBody, location: Path.Combine(copy, "Tests.exe"));
+			}
+			finally
+			{
+				Directory.Delete(copy, true);
+			}
+		}
+		private static void NoWebPBody()
+		{
+			var before = Program.Start(1080);
+			Assert.False(Chainloader.PluginInfos.ContainsKey(FixStudioToolbarPlugin.GUID));
+			Assert.StartsWith("Could not load [FixStudioToolbarPlugin 0.4.66] because it has missing dependencies: ", Assert.Single(Chainloader.DependencyErrors));
+			Assert.Equal(1, FixStudioToolbarPlugin.TextureScale);
+			Assert.All(before.Where(pair => pair.Key.transform.parent.name == "01_Button"), pair => Assert.Same(pair.Value, pair.Key.sprite));
 		}
 
 		internal static Image Image(string path) => GameObject.Find("StudioScene/" + path).GetComponent<Image>();
