@@ -68,11 +68,12 @@ namespace Example
 			var kinematic = GameObject.Find("StudioScene/Canvas Main Menu/02_Manipulate/00_Chara/02_Kinematic");
 			if (kinematic)
 				Console.WriteLine("Sliced kinematic panels: " + string.Join(", ", kinematic.GetComponentsInChildren<Image>().Where(image => image.type == Image.Type.Sliced).Select(image => image.name)));
-			var fog = GameObject.Find("StudioScene/Canvas Main Menu/04_System/01_Screen Effect/Screen Effect/Viewport/Content/Image Fog/Button");
+			const string screenEffect = "StudioScene/Canvas Main Menu/04_System/01_Screen Effect/Screen Effect/Viewport/Content/";
+			var fog = GameObject.Find(screenEffect + "Image Fog/Button");
 			for (var click = 1; fog && click <= 2; click++)
 			{
 				fog.GetComponent<Button>().onClick.Invoke();
-				Console.WriteLine($"Fog header, click {click}: group shown {(bool)GameObject.Find("StudioScene/Canvas Main Menu/04_System/01_Screen Effect/Screen Effect/Viewport/Content/Fog")}, sprite {fog.GetComponent<Image>().sprite?.name ?? "none"}");
+				Console.WriteLine($"Fog header, click {click}: group shown {(bool)GameObject.Find(screenEffect + "Fog")}, sprite {fog.GetComponent<Image>().sprite?.name ?? "none"}");
 			}
 			if (maker)
 			{
