@@ -239,7 +239,7 @@ namespace FixStudioToolbar
 					{
 						var table = new Dictionary<Sprite, Sprite>();
 
-						var texture10 = textures.First(texture => texture.name == "SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4");
+						var texture10 = textures.FirstOrDefault(texture => texture.name == "SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4");
 						// The logo image is left to ReplaceLogoSprite, which may use another
 						// scale.
 						foreach (var image in images.Except(new[] { Studio.Studio.Instance.logoList.imageLogo }))
@@ -293,7 +293,7 @@ namespace FixStudioToolbar
 							sp_sn_35_00_02 = Clipping(texture10, "sp_sn_35_00_02", 354, 324, 416, 160, sprites);
 							sp_sn_55_00_00 = Clipping(texture10, "sp_sn_55_00_00", 0, 952, 168, 116, sprites);
 						}
-						var texture00 = textures.First(texture => texture.name == "SpriteAtlasTexture-studio (Group 0)-512x512-fmt3");
+						var texture00 = textures.FirstOrDefault(texture => texture.name == "SpriteAtlasTexture-studio (Group 0)-512x512-fmt3");
 						if (texture00)
 						{
 							sp_sn_36_00_00 = Clipping(texture00, "sp_sn_36_00_00", 260, 200, 88, 40, sprites);
@@ -383,7 +383,7 @@ namespace FixStudioToolbar
 						var method = type.GetMethod("InitUI", bindingAttr);
 						if (method != null)
 						{
-							var texture10 = textures.First(texture => texture.name == "SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4");
+							var texture10 = textures.FirstOrDefault(texture => texture.name == "SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4");
 							if (texture10)
 							{
 								var eyeLookAdjusterWidth = 26 * TextureScale;

@@ -73,6 +73,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LanguageFolder_WithABrokenGroup1Atlas_StillFinishesStart() => Isolated.Run(BrokenAtlasBody);
+		private static void BrokenAtlasBody()
+		{
+			var atlas = Path.Combine(folder, "Texture", "x2", Scene.AtlasNames[1] + ".webp");
+			Directory.CreateDirectory(Path.GetDirectoryName(atlas));
+			File.WriteAllText(atlas, "not a WebP image");
+			try
+			{
+				Start("en", 1080);
+			}
+			finally
+			{
+				Directory.Delete(Path.GetDirectoryName(folder), true);
+			}
+			// Group 0 sprites are cut from the loaded atlas; the list backgrounds, cut from group 1, stay as they were.
+			Assert.Equal(("sp_sn_13_00_00", "list_bg 00_Female"), (StudioTextureTests.Image("Canvas System Menu/01_Button/Button Object").sprite.texture.name, StudioTextureTests.Image("Canvas Main Menu/01_Add/00_Female/Scroll View").sprite.texture.name));
+		}
+
+		[Fact]
 		public void JapaneseOrAMissingFolder_KeepsJa()
 		{
 			Isolated.Run(JpBody);
