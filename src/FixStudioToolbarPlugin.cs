@@ -327,7 +327,7 @@ namespace FixStudioToolbar
 				// 2147483648u >> LeadingZeroCount(n) is the highest power of two not above n, so
 				// the result is 1, 2 or 4. Example: min lossy scale 1.0 gives ceil(1.5) = 2; 2.0
 				// gives 3 and so 2; 2.5 gives 4.
-				var helpScale = 2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt((float)Math.Min(scale.x, scale.y) * 1.5f), 1, 4));
+				var helpScale = 2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt(Math.Min(scale.x, scale.y) * 1.5f), 1, 4));
 				var texture50 = LoadTexture($"Texture\\x{helpScale}\\sp_sn_50_00_00.webp", "sp_sn_50_00_00");
 				if (texture50)
 				{
@@ -807,7 +807,7 @@ namespace FixStudioToolbar
 			// The same rounding without the 1.5 factor: lossy scale 1.5 gives 2, and 3 gives 2. If
 			// this differs from TextureScale, a separate atlas copy is loaded and destroyed once
 			// the logos are cut.
-			var textureScale = (int)(2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt((float)Math.Min(scale.x, scale.y)), 1, 4)));
+			var textureScale = (int)(2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt(Math.Min(scale.x, scale.y)), 1, 4)));
 			if (textureScale != TextureScale)
 				texture = LoadTexture($"Texture\\x{textureScale}\\SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4.webp", "SpriteAtlasTexture-studio (Group 1)-2048x2048-fmt4");
 			if (texture)
@@ -919,15 +919,15 @@ namespace FixStudioToolbar
 		}
 		private static Sprite MoarCamzReplaceButtonSprite(BaseUnityPlugin moarCamz, string fieldName, string resourceName)
 		{
-			return MoarCamzReplaceSprite(((moarCamz).GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Button)?.image, resourceName);
+			return MoarCamzReplaceSprite((moarCamz.GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Button)?.image, resourceName);
 		}
 		private static Sprite MoarCamzReplaceButtonSprite(BaseUnityPlugin moarCamz, string fieldName, Sprite sprite)
 		{
-			return MoarCamzReplaceSprite(((moarCamz).GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Button)?.image, sprite, null);
+			return MoarCamzReplaceSprite((moarCamz.GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Button)?.image, sprite, null);
 		}
 		private static Sprite MoarCamzReplaceImageSprite(BaseUnityPlugin moarCamz, string fieldName, string resourceName)
 		{
-			return MoarCamzReplaceSprite((moarCamz).GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Image, resourceName);
+			return MoarCamzReplaceSprite(moarCamz.GetType().GetField(fieldName, bindingAttr)?.GetValue(moarCamz) as UnityEngine.UI.Image, resourceName);
 		}
 		private static Sprite MoarCamzReplaceSprite(UnityEngine.UI.Image image, string resourceName)
 		{
@@ -1100,7 +1100,7 @@ namespace FixStudioToolbar
 				}
 				// Climbs to the direct child of content, the group this control belongs to. Header
 				// rows named "Image …" are not groups.
-				var parent = (Transform)((UnityEngine.Component)selectable).transform;
+				var parent = selectable.transform;
 				var child = parent.parent;
 				while (child != null && child != contentTransform)
 					child = (parent = child).parent;
@@ -1747,7 +1747,7 @@ namespace FixStudioToolbar
 			var scale = Studio.Studio.Instance.m_TreeNodeCtrl.transform.lossyScale;
 			// The same rounding after dividing by 1.5. Lossy scale 3 gives 2; 1.5 gives 1, and
 			// nothing is replaced.
-			var textureScale = 2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt((float)Math.Min(scale.x, scale.y) / 1.5f), 1, 4));
+			var textureScale = 2147483648u >> BitOperations.LeadingZeroCount((uint)Mathf.Clamp(Mathf.CeilToInt(Math.Min(scale.x, scale.y) / 1.5f), 1, 4));
 			if (textureScale <= 1) return;
 
 			foreach (var field in GetFieldsInChildren(plugin.GetType(), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, f => f.FieldType == typeof(Sprite)))
