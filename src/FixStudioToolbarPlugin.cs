@@ -907,8 +907,8 @@ namespace FixStudioToolbar
 			}
 			// The center button's new sprite is reused for the lock-on button, and the lock-on
 			// image's old sprite is still destroyed.
-			var scanShader = MoarCamzReplaceButtonSprite(moarCamz, "ToggleCenterButton", "TargetSmall");
-			MoarCamzReplaceButtonSprite(moarCamz, "LockOnButton", scanShader);
+			var targetSmall = MoarCamzReplaceButtonSprite(moarCamz, "ToggleCenterButton", "TargetSmall");
+			MoarCamzReplaceButtonSprite(moarCamz, "LockOnButton", targetSmall);
 			MoarCamzReplaceButtonSprite(moarCamz, "ToggleUIButton", "eye_small");
 			MoarCamzReplaceImageSprite(moarCamz, "XZScroll", "XZScroller");
 			MoarCamzReplaceImageSprite(moarCamz, "XScroll", "XScroller");
@@ -1440,8 +1440,8 @@ namespace FixStudioToolbar
 				// This is how many option buttons fit in one column above the bar's lower edge.
 				// Example: 960, yMin 60, button size 40 and span 44 give (960 − 20) / 44 = 21.
 				// Then 30 distinct positions need ceil(30 / 21) = 2 columns.
-				var screenWidth = (int)((screenHeight - (yMin - OptionButtonSize)) / OptionSpan);
-				NumberOfOptionCols = (xCount + screenWidth - 1) / screenWidth;
+				var rowsPerColumn = (int)((screenHeight - (yMin - OptionButtonSize)) / OptionSpan);
+				NumberOfOptionCols = (xCount + rowsPerColumn - 1) / rowsPerColumn;
 				// Two columns or fewer leaves the stock layout alone. A yield break here still
 				// runs the finally block, so textures are replaced and the events checked on every
 				// pass.
@@ -1567,23 +1567,23 @@ namespace FixStudioToolbar
 			var instance = plugin.Instance;
 			var type = instance.GetType().Assembly.GetType("HSPE.MainWindow");
 			if (type == null) return;
-			var field1 = type.GetField("_ui", bindingAttr);
-			if (field1 == null || field1.FieldType.Name != "Canvas") return;
+			var uiField = type.GetField("_ui", bindingAttr);
+			if (uiField == null || uiField.FieldType.Name != "Canvas") return;
 			var component = instance.GetComponent(type);
 			if (component == null) return;
-			var field2 = field1.GetValue(component) as Behaviour;
-			if (field2 == null) return;
-			var poseEditorTransform = field2.transform;
+			var canvas = uiField.GetValue(component) as Behaviour;
+			if (canvas == null) return;
+			var poseEditorTransform = canvas.transform;
 			// The pose window works in a 1080-high reference. On a 2160-high screen the factor is
 			// 2, and an xMax of 300 becomes 150. Only a window left of the bar moves, and the
 			// options window follows by the same distance.
-			var screenX = Screen.height / 1080f;
-			var optionXMax = OptionRect.xMax / screenX;
+			var screenScale = Screen.height / 1080f;
+			var optionXMax = OptionRect.xMax / screenScale;
 			var transform = poseEditorTransform.Find("BG");
 			if (transform == null) return;
 			var xyz = transform.position;
 			if (xyz.x >= optionXMax) return;
-			xyz.x = optionXMax + OptionMargin / screenX;
+			xyz.x = optionXMax + OptionMargin / screenScale;
 			var width = xyz.x - transform.position.x;
 			transform.position = xyz;
 			transform = poseEditorTransform.Find("Options Window");
@@ -1648,13 +1648,13 @@ namespace FixStudioToolbar
 			var instance = plugin.Instance;
 			var type = instance.GetType().Assembly.GetType("MoveController.MoveCtrlWindow");
 			if (type == null) return;
-			var field1 = type.GetField("GUI", bindingAttr);
-			if (field1 == null || field1.FieldType.Name != "Canvas") return;
+			var guiField = type.GetField("GUI", bindingAttr);
+			if (guiField == null || guiField.FieldType.Name != "Canvas") return;
 			var component = FindObjectOfType(type);
 			if (component == null) return;
-			var field2 = field1.GetValue(component) as Behaviour;
-			if (field2 == null) return;
-			var rectTransform = (RectTransform)field2.transform.Find("MovePanel");
+			var canvas = guiField.GetValue(component) as Behaviour;
+			if (canvas == null) return;
+			var rectTransform = (RectTransform)canvas.transform.Find("MovePanel");
 			if (rectTransform == null) return;
 			// The panel position is compared with xMax plus half its scaled width, so its middle
 			// is kept that far past the bar.
@@ -1794,20 +1794,20 @@ namespace FixStudioToolbar
 			if (!(field.GetValue(null) is Texture2D texture2d) || !texture2d) return;
 			var texture = LoadTexture($"plugins\\option\\x{optionTextureScale}\\2A4EDF06.webp");
 			if (!texture) return;
-			var base32 = texture.GetPixels32();
+			var overlay32 = texture.GetPixels32();
 			Destroy(texture);
 			texture = LoadTexture($"plugins\\option\\x{optionTextureScale}\\plugins\\IconBase32.webp");
 			if (!texture) return;
-			var base32p = texture.GetPixels32();
-			for (int i = 0; i < base32p.Length; i++)
+			var base32 = texture.GetPixels32();
+			for (int i = 0; i < base32.Length; i++)
 			{
-				var overlayAlpha = base32[i].a * 2;
+				var overlayAlpha = overlay32[i].a * 2;
 				// A rounded blend by overlay alpha a. For a non-negative difference d, (d × 2a +
 				// 255) / 510 is d × a / 255 rounded, and the base alpha is kept. Example: d 255 at
 				// a 128 adds 128.
-				base32p[i] = new Color32((byte)(base32p[i].r + ((base32[i].r - base32p[i].r) * overlayAlpha + 255) / 510), (byte)(base32p[i].g + ((base32[i].g - base32p[i].g) * overlayAlpha + 255) / 510), (byte)(base32p[i].b + ((base32[i].b - base32p[i].b) * overlayAlpha + 255) / 510), base32p[i].a);
+				base32[i] = new Color32((byte)(base32[i].r + ((overlay32[i].r - base32[i].r) * overlayAlpha + 255) / 510), (byte)(base32[i].g + ((overlay32[i].g - base32[i].g) * overlayAlpha + 255) / 510), (byte)(base32[i].b + ((overlay32[i].b - base32[i].b) * overlayAlpha + 255) / 510), base32[i].a);
 			}
-			texture.SetPixels32(base32p);
+			texture.SetPixels32(base32);
 			texture.Apply(false, true);
 			texture.name = texture2d.name;
 			field.SetValue(null, texture);
@@ -1818,18 +1818,18 @@ namespace FixStudioToolbar
 		{
 			try
 			{
-				byte[] pngData = null;
+				byte[] webpData = null;
 				if (resourcesPath != null)
 				{
 					// The language folder is tried first; any read failure falls back to the
 					// embedded resource.
 					try
 					{
-						pngData = File.ReadAllBytes(Path.Combine(resourcesPath, resourceFileName));
+						webpData = File.ReadAllBytes(Path.Combine(resourcesPath, resourceFileName));
 					}
 					catch { }
 				}
-				if (pngData == null)
+				if (webpData == null)
 				{
 					// Backslashes become dots for the manifest name, so "Texture\x2\a.webp"
 					// becomes "FixStudioToolbar.Resources.Texture.x2.a.webp". A missing resource
@@ -1839,10 +1839,10 @@ namespace FixStudioToolbar
 					using (var memoryStream = new MemoryStream())
 					{
 						stream.CopyTo(memoryStream);
-						pngData = memoryStream.ToArray();
+						webpData = memoryStream.ToArray();
 					}
 				}
-				var texture = WebP.Texture2DExt.CreateTexture2DFromWebP(pngData, false, false, false);
+				var texture = WebP.Texture2DExt.CreateTexture2DFromWebP(webpData, false, false, false);
 				try
 				{
 					if (textureName != null)
