@@ -91,7 +91,7 @@ namespace FixStudioToolbar
 		private static readonly FieldInfo buttonDelegateField = typeof(InvokableCall).GetField("Delegate", bindingAttr);
 		private static readonly FieldInfo toggleDelegateField = typeof(InvokableCall<bool>).GetField("Delegate", bindingAttr);
 
-		private static readonly Harmony harmony = new Harmony("SolmeRix.FixStudioToolbarPlugin");
+		private static readonly Harmony harmony = new Harmony(GUID);
 
 		private static GameObject menuGameObject;
 		private static GameObject workGameObject;
@@ -796,11 +796,11 @@ namespace FixStudioToolbar
 			if (texture)
 			{
 				var sprites = spriteTable.Values;
-				var Voice_Delete = Clipping(texture, "sp_sn_35_00_03", 0, 628, 416, 160, sprites);
-				var PauseList_Delete = Clipping(texture, "sp_sn_35_00_04", 226, 0, 416, 160, sprites);
-				charaCtrl.voiceControl.voiceRegistrationList.spriteDelete = Voice_Delete;
+				var voiceDelete = Clipping(texture, "sp_sn_35_00_03", 0, 628, 416, 160, sprites);
+				var pauseListDelete = Clipping(texture, "sp_sn_35_00_04", 226, 0, 416, 160, sprites);
+				charaCtrl.voiceControl.voiceRegistrationList.spriteDelete = voiceDelete;
 				foreach (var pauseRegistrationList in Resources.FindObjectsOfTypeAll<Studio.PauseRegistrationList>())
-					pauseRegistrationList.spriteDelete = PauseList_Delete;
+					pauseRegistrationList.spriteDelete = pauseListDelete;
 			}
 
 			var scale = Studio.Studio.Instance.m_TreeNodeCtrl.transform.lossyScale;
@@ -975,8 +975,8 @@ namespace FixStudioToolbar
 				{
 					// A leading space is added once. Labels that are empty or already start with a
 					// space are left alone, so repeat calls change nothing.
-					case var temp when temp.Length > 0 && temp[0] != ' ':
-						text.text = ' ' + temp;
+					case var label when label.Length > 0 && label[0] != ' ':
+						text.text = ' ' + label;
 						break;
 				}
 			}
@@ -1042,8 +1042,8 @@ namespace FixStudioToolbar
 			{
 				switch (text.text)
 				{
-					case var temp when temp.Length > 0 && temp[0] != ' ':
-						text.text = ' ' + temp;
+					case var label when label.Length > 0 && label[0] != ' ':
+						text.text = ' ' + label;
 						break;
 				}
 			}
